@@ -17,6 +17,7 @@ namespace CyleRa.MES
         private static string _appKey;
         private static string _token;
         private static DateTime _tokenExpireTime;
+        private static string _tokenUrl = TOKEN_URL;
 
 
         private const string TOKEN_URL = "https://example.com/api/oauth/token";
@@ -31,10 +32,11 @@ namespace CyleRa.MES
         /// Must run before the first authenticated request; otherwise the token request carries
         /// null AppId and AppKey.
         /// </summary>
-        public static void Initialize(string appId, string appKey)
+        public static void Initialize(string appId, string appKey, string tokenUrl = TOKEN_URL)
         {
             _appId = appId;
             _appKey = appKey;
+            _tokenUrl = tokenUrl;
         }
         /// <summary>
         /// 异步确保令牌有效
@@ -65,7 +67,7 @@ namespace CyleRa.MES
 
             // Sent with requiresAuth false so fetching the token does not itself call
             // EnsureTokenValidAsync and recurse.
-            var response = await SendRequestAsync<TokenResponse>(TOKEN_URL, HttpMethod.Post, tokenRequest, false);
+            var response = await SendRequestAsync<TokenResponse>(_tokenUrl, HttpMethod.Post, tokenRequest, false);
             if (response != null && response.Success)
             {
                 _token = response.Token;

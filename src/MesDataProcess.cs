@@ -205,13 +205,14 @@ namespace CyleRa.MES
         }
 
         /// <summary>
-        /// Sends only the header fields. The item list passed in is not put into the request. The
-        /// return value stays false on every path.
+        /// Sends the changed items with the change time. The result and message come from the
+        /// reply's success and message.
         /// </summary>
-        public async Task<bool> ParamChange(string url, string siteCode, string lineCode, string equipNum, string materialCode, string userName, List<TagListItem> paramChangeItems)
+        public async Task<(bool res, string mesage)> ParamChangeAsync(string url, string siteCode, string lineCode, string equipNum, string materialCode, string userName, List<TagListItem> paramChangeItems)
         {
             bool res = false;
             string resJson = "";
+            string mesage = "";
             try
             {
                 ParamChange model = new ParamChange
@@ -221,6 +222,8 @@ namespace CyleRa.MES
                     equipNum = equipNum,
                     materialCode = materialCode,
                     userName = userName,
+                    changeTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
+                    tagList = paramChangeItems,
                 };
                 DateTime nowDate = DateTime.Now;
                 string postcontent = JsonConvert.SerializeObject(model);
@@ -230,16 +233,21 @@ namespace CyleRa.MES
                 sw.Stop();
                 var resData = result == "" ? "" : result;
                 resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用参数设定值变更接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{resData}";
-                // This path has no "Logs" segment, so these entries land in a different tree from
-                // the other interfaces.
-                TxtHelper.WriteTxt(@"D:\APILog\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\参数设定值变更\" + nowDate.ToString("HH") + ".txt", resJson);
+                TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\参数设定值变更\" + nowDate.ToString("HH") + ".txt", resJson);
+                var res1 = ReturnMesMsg<MesResponse>(result);
+                if (res1 != null)
+                {
+                    res = res1.success;
+                    mesage = res1.message;
+                }
             }
             catch (Exception ex)
             {
+                mesage = "参数设定值变更接口发生异常：" + ex.Message;
                 resJson = @"参数设定值变更接口发生异常：" + ex.Message;
                 LogHelper.Instance.WriteEX("参数设定值变更接口", ex);
             }
-            return res;
+            return (res, mesage);
         }
 
         public async Task<(bool res, string message, MesResType mesResType)> SingleCellInStationAsync(string url, string siteCode, string lineCode, string equipNum, string materialCode, string userName, string BarCode)
@@ -974,6 +982,40 @@ namespace CyleRa.MES
                 LogHelper.Instance.WriteEX("产品出站信息（组装）接口", ex);
             }
             return (res, mesMessage, mesResType);
+        }
+
+        /// <summary>
+        /// 产品工艺参数上传。The result and message come from the reply's success and message.
+        /// </summary>
+        public async Task<(bool res, string message)> ProductProcessParamAsync(string url, string siteCode, string userName, string equipNum, string lineCode, string materialCode, MesUploadType unloadType, List<ProductProcessParam> productProcessParam)
+        {
+            bool res = false;
+            string resJson = "";
+            string message = "";
+            try
+            {
+                var model = new { siteCode, lineCode, equipNum, materialCode, userName, type = unloadType.ToString(), productProcessParam };
+                DateTime nowDate = DateTime.Now;
+                string postcontent = JsonConvert.SerializeObject(model);
+                Stopwatch sw = Stopwatch.StartNew();
+                string result = await MESApiHelper.SendRequestStringAsync(url, System.Net.Http.HttpMethod.Post, postcontent);
+                sw.Stop();
+                var res1 = ReturnMesMsg<MesResponse>(result);
+                if (res1 != null)
+                {
+                    res = res1.success;
+                    message = res1.message;
+                }
+                resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用产品工艺参数接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{result}";
+                TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\产品工艺参数\" + nowDate.ToString("HH") + ".txt", resJson);
+            }
+            catch (Exception ex)
+            {
+                message = "产品工艺参数接口发生异常：" + ex.Message;
+                resJson = @"产品工艺参数接口发生异常：" + ex.Message;
+                LogHelper.Instance.WriteEX("产品工艺参数接口", ex);
+            }
+            return (res, message);
         }
 
         /// <summary>
