@@ -155,8 +155,7 @@ namespace CyleRa.MES
                 if (data != null)
                 {
                     // data is sent as data.ToString(), not serialized, so callers must pass a JSON
-                    // string; GetOcvListAsync passes an anonymous object, whose ToString() yields
-                    // its member listing rather than JSON.
+                    // string.
                     request.Content = new StringContent(data.ToString(), System.Text.Encoding.UTF8, "application/json");
                 }
 
@@ -188,7 +187,7 @@ namespace CyleRa.MES
                 StdSnList = stdSnList
             };
 
-            return await SendRequestStringAsync(url, HttpMethod.Post, request, true);
+            return await SendRequestStringAsync(url, HttpMethod.Post, JsonConvert.SerializeObject(request), true);
         }
         public static async Task<InspectionResponse> UploadInspectionResultAsync(string url, InspectionRequest request)
         {

@@ -721,7 +721,7 @@ namespace CyleRa.MES
 
         /// <summary>
         /// Batch check-out. Entries start as B with the text "出站失败". The outcome is decided by
-        /// whether the reply has a message field, not by its success flag.
+        /// the reply's success flag.
         /// </summary>
         public async Task<(bool res, List<string> mesage, List<MesResType> mesResType)> ManyCellOutStationAsync(string url, string siteCode, string lineCode, string equipNum, string modelName, string materialCode, string userName, List<BGearEntity> m, int type, string materialLotCodeLocator)
         {
@@ -783,11 +783,9 @@ namespace CyleRa.MES
                     return (res, mesage, mesResType);
                 }
                 var responseObj = JObject.Parse(result);
-                // overallSuccess is read but does not decide the outcome here.
                 bool overallSuccess = responseObj["success"]?.Value<bool>() ?? false;
-                // If a message field is present, every cell is marked B with that message. Only a
-                // reply with no message field marks every cell D.
-                if (responseObj["message"] != null)
+                // A failure marks every cell B with the reply's message; a success marks every cell D.
+                if (!overallSuccess)
                 {
                     var successMessage = responseObj["message"]?.Value<string>() ?? "出站失败";
                     for (int i = 0; i < m.Count; i++)
@@ -800,6 +798,7 @@ namespace CyleRa.MES
                 }
                 else
                 {
+                    res = true;
                     string errorMessage = responseObj["message"]?.Value<string>() ?? "出站成功";
                     for (int i = 0; i < m.Count; i++)
                     {
@@ -1116,7 +1115,7 @@ namespace CyleRa.MES
             List<TagDataVOListItem> TagDataVOListItems = new List<TagDataVOListItem>();
             // The path depends on the process's current directory, not the executable's folder.
             // Starting the program from another working directory changes which file is read.
-            string path = Environment.CurrentDirectory + "\\采集项目表.csv";
+            string path = System.IO.Path.Combine(Environment.CurrentDirectory, "采集项目表.csv");
             // FileShare.Read lets other readers open the table at the same time, but a writer
             // holding it open will make this open fail.
             var fs = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
@@ -1159,8 +1158,8 @@ namespace CyleRa.MES
             var r5 = Judge(m.CCDNegativeTerminaJYQ2DInspectionNGReasons, "UI15302");
             var r6 = Judge(m.CCDCoverPlate2DInspectionNGReasons, "UI298");
             var a6 = "NG";
-            // The summary is OK only when all six checks are OK. Any single NG or missing reason
-            // makes it NG.
+            // The summary is OK only when all six checks are OK. Any single NG, or a missing
+            // bottom fillet result, makes it NG.
             if (r1 == "OK" && r2 == "OK" && r3 == "OK" && r4 == "OK" && r5 == "OK" && r6 == "OK")
             {
                 a6 = "OK";
@@ -1197,14 +1196,13 @@ namespace CyleRa.MES
             if (remakValue != null)
             {
                 resValue = remakValue.ToString();
-                // Text longer than 100 characters is cut to its first 99. For example, a
-                // 150-character remark keeps characters 0 to 98.
-                resValue = resValue.Length > 100 ? resValue.Substring(0, 99) : resValue;
+                // Text longer than 100 characters is cut to its first 100.
+                resValue = resValue.Length > 100 ? resValue.Substring(0, 100) : resValue;
             }
             TagDataVOListItems.Add(new TagDataVOListItem()
             {
                 tagCode = "FV_F020_RES_033",
-                tagValue = "",
+                tagValue = resValue,
                 tagTime = DateTime.Now.ToString(),
                 tagCalculateResult = "Y",
                 tagRemark = "备注"
@@ -1308,10 +1306,10 @@ namespace CyleRa.MES
             return TagDataVOListItems;
         }
         /// <summary>
-        /// A code counts as OK only when the reason text contains the given code. A null reason
-        /// gives NG, because "null == true" is false.
+        /// A code counts as NG when the reason text contains the given code. A null reason gives
+        /// OK, because "null == true" is false.
         /// </summary>
-        private string Judge(string reason, string code) => reason?.Contains(code) == true ? "OK" : "NG";
+        private string Judge(string reason, string code) => reason?.Contains(code) == true ? "NG" : "OK";
 
 
         /// <summary>
@@ -1361,7 +1359,7 @@ namespace CyleRa.MES
                             var tagData = new TagDataVOListItem
                             {
                                 tagCode = "CSBYH_CODE_A",
-                                tagValue = entity.BarCode[0].ToString(),
+                                tagValue = entity.BarCode,
                                 tagTime = entity.TestTime,
                                 tagCalculateResult = "Y",
                                 tagRemark = "A芯包条码"

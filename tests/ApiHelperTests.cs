@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Reflection;
 using System.Threading.Tasks;
 using CyleRa.MES.Models;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace CyleRa.MES.Tests
@@ -28,6 +29,17 @@ namespace CyleRa.MES.Tests
             var reply = await MESApiHelper.SendRequestAsync<MesResponse>(_fixture.Url("status"), HttpMethod.Post, new { statusCode = "1" });
 
             Assert.True(reply.success);
+        }
+
+        [Fact]
+        public async Task OcvOfTheListedSnsIsReturned()
+        {
+            string json = await MESApiHelper.GetOcvListAsync(_fixture.Url("ocv"), "W01", "C01", new List<string> { "SN0001", "SN9999" });
+
+            var data = (JArray)JObject.Parse(json)["Data"];
+            Assert.Single(data);
+            Assert.Equal("SN0001", (string)data[0]["Sn"]);
+            Assert.Equal(3.2851m, (decimal)data[0]["Ocv"]);
         }
 
         [Fact]

@@ -110,6 +110,35 @@ namespace CyleRa.MES.Tests
         }
 
         [Fact]
+        public async Task BatchIsCheckedOutAndScanNgCodesCountAsNg()
+        {
+            await _mes.ManyCellInStationAsync(_fixture.Url("in"), Site, Line, Equip, Material, User, new List<string> { "BOUT0001", "BOUT-0002" });
+            var cells = new List<BGearEntity> { new BGearEntity { BarCode = "BOUT0001", Result = "OK" }, new BGearEntity { BarCode = "BOUT-0002", Result = "OK" } };
+
+            var (res, messages, types) = await _mes.ManyCellOutStationAsync(_fixture.Url("out"), Site, Line, Equip, "G11", Material, User, cells, 1, "");
+            var okAgain = await CheckIn("BOUT0001");
+            var scanNgAgain = await CheckIn("BOUT-0002");
+
+            Assert.True(res);
+            Assert.Equal(new[] { MesResType.D, MesResType.D }, types);
+            Assert.Equal(new[] { "出站成功", "出站成功" }, messages);
+            Assert.Equal(MesResType.D, okAgain.mesResType);
+            Assert.Equal(MesResType.B, scanNgAgain.mesResType);
+        }
+
+        [Fact]
+        public async Task FailedBatchCheckOutMarksEveryCellWithTheReplyMessage()
+        {
+            var cells = new List<BGearEntity> { new BGearEntity { BarCode = "BOUT0101", Result = "OK" } };
+
+            var (res, messages, types) = await _mes.ManyCellOutStationAsync(_fixture.Url("out"), Site, Line, Equip, "G11", Material, User, cells, 1, "");
+
+            Assert.False(res);
+            Assert.Equal(new[] { MesResType.B }, types);
+            Assert.Equal(new[] { "1个电芯出站失败，详情看rows" }, messages);
+        }
+
+        [Fact]
         public async Task CellIsCheckedInAndOutInOneCall()
         {
             var cell = new BGearEntity { BarCode = "IO0001", Result = "NG", Remark = "外观不良" };
