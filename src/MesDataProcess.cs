@@ -180,7 +180,7 @@ namespace CyleRa.MES
                 // A body that cannot be parsed comes back as null from ReturnMesMsg, so the
                 // success check needs a valid object.
                 var res1 = ReturnMesMsg<ParamReturnData>(result);
-                if (res1.success)
+                if (res1 != null && res1.success)
                 {
                     resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用设备参数设定值请求接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{result}";
                     TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\设备参数设定值请求\" + nowDate.ToString("HH") + ".txt", resJson);
@@ -188,7 +188,7 @@ namespace CyleRa.MES
                 else
                 {
                     var resData = res1 == null ? "" : result;
-                    mesage = "MES返回结果为空";
+                    mesage = res1 == null ? "MES返回结果为空" : res1.message;
                     resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用设备参数设定值请求接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{resData}";
                     TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\设备参数设定值请求\" + nowDate.ToString("HH") + ".txt", resJson);
                 }
@@ -426,7 +426,7 @@ namespace CyleRa.MES
                     return (res, mesMessage, mesResType);
                 }
                 var res1 = ReturnMesMsg<MaterialMesRespons>(result);
-                if (!res1.success)
+                if (res1 == null || !res1.success)
                 {
                     var resData = res1 == null ? "" : JsonConvert.SerializeObject(res1);
                     resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用原材料接口:{url},请求数据为:{param4.ToString()},\n{nowDate.AddMilliseconds(Stopwatch.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{Stopwatch.ElapsedMilliseconds}ms,返回结果:{resData}";
@@ -702,8 +702,9 @@ namespace CyleRa.MES
                 else
                 {
                     var resData = res1 == null ? "" : result;
-                    // On failure, the message is taken from the first row of the reply.
-                    mesage = res1.rows[0].message;
+                    // On failure, the message is taken from the first row of the reply, or from the
+                    // reply itself when it holds no rows.
+                    mesage = res1.rows != null && res1.rows.Count > 0 ? res1.rows[0].message : res1.message;
                     mesResType = MesResType.B;
                     resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用产品出站信息（组装）接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{resData}";
                     TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\产品出站信息\" + nowDate.ToString("HH") + ".txt", resJson);
@@ -768,7 +769,7 @@ namespace CyleRa.MES
                 long outTime = sw.ElapsedMilliseconds;
                 if (outTime>1000)
                 {
-                    List<string> listCode = this.GetListString(m.Count, "");
+                    List<string> listCode = new List<string>();
                     for (int i = 0; i < m.Count; i++)
                     {
                         listCode.Add(m[i].BarCode);
@@ -947,9 +948,7 @@ namespace CyleRa.MES
                 long outTime = sw.ElapsedMilliseconds;
                 if (outTime>1000)
                 {
-                    // This timing log reads the first two barcodes, so the list needs at least two
-                    // entries to reach this point without throwing.
-                    LogHelper.Instance.WriteLog(string.Format("预焊出站PC<=>MES上传耗时:{0}ms,电芯码:{1},{2}", outTime,listBar[0].BarCode,listBar[1].BarCode), "MESTime");
+                    LogHelper.Instance.WriteLog(string.Format("预焊出站PC<=>MES上传耗时:{0}ms,电芯码:{1}", outTime, string.Join(",", listBar.Select(x => x.BarCode))), "MESTime");
                 }
                 if (string.IsNullOrEmpty(result))
                 {
@@ -1118,10 +1117,10 @@ namespace CyleRa.MES
             string path = System.IO.Path.Combine(Environment.CurrentDirectory, "采集项目表.csv");
             // FileShare.Read lets other readers open the table at the same time, but a writer
             // holding it open will make this open fail.
-            var fs = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
+            using var fs = new System.IO.FileStream(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
             // Encoding.Default is the system ANSI code page on .NET Framework. The file must be
             // saved in that encoding so the non-ASCII names and remarks read correctly.
-            System.IO.StreamReader reader = new System.IO.StreamReader(fs, System.Text.Encoding.Default);
+            using System.IO.StreamReader reader = new System.IO.StreamReader(fs, System.Text.Encoding.Default);
             // The first line of the CSV is a header and is never turned into a tag.
             reader.ReadLine();
             while (!reader.EndOfStream)
@@ -1738,9 +1737,9 @@ namespace CyleRa.MES
         {
             if (res1 != null)
             {
-                for (int i = 0; i < res1.total; i++)
+                for (int i = 0; i < listBar.Count; i++)
                 {
-                    for (int j = 0; j < res1.total; j++)
+                    for (int j = 0; j < (res1.rows?.Count ?? 0); j++)
                     {
                         if (res1.rows[j].identification == listBar[i])
                         {
@@ -1783,17 +1782,17 @@ namespace CyleRa.MES
         }
 
         /// <summary>
-        /// Compares every reply row with listBar entries 0 up to total-1, so it expects total to be
-        /// no greater than the number of barcodes sent. A matching row sets the cell code and maps
+        /// Compares every reply row with every listBar entry, so the rows may cover only part of the
+        /// barcodes sent, in any order. A matching row sets the cell code and maps
         /// category A, B or C. A null category gives B, and anything else gives UnKnow.
         /// </summary>
         private void GetInMesResType1(MesResponseIn res1, List<string> listBar, ref List<string> MesMessage, ref List<MesResType> mesResType, ref List<string> cellCode)
         {
             if (res1 != null)
             {
-                for (int i = 0; i < res1.total; i++)
+                for (int i = 0; i < listBar.Count; i++)
                 {
-                    for (int j = 0; j < res1.total; j++)
+                    for (int j = 0; j < (res1.rows?.Count ?? 0); j++)
                     {
                         if (res1.rows[j].identification == listBar[i])
                         {
@@ -1878,15 +1877,15 @@ namespace CyleRa.MES
             }
         }
         /// <summary>
-        /// Indexes the input by the reply's total, so the input must hold at least total entries.
+        /// Compares every reply row with every input entry, whatever total the reply gives.
         /// </summary>
         private void GetManyOutMesResType(MesResponseOut res1, List<BGearEntity> m, ref List<string> MesMessage, ref List<MesResType> mesResType)
         {
             if (res1 != null)
             {
-                for (int i = 0; i < res1.total; i++)
+                for (int i = 0; i < m.Count; i++)
                 {
-                    for (int j = 0; j < res1.total; j++)
+                    for (int j = 0; j < (res1.rows?.Count ?? 0); j++)
                     {
                         if (res1.rows[j].identification == m[i].BarCode)
                         {
@@ -1947,7 +1946,7 @@ namespace CyleRa.MES
             }
         }
         /// <summary>
-        /// Walks the whole input list and the first total rows, so reply rows may come in any
+        /// Walks the whole input list and every reply row, so reply rows may come in any
         /// order. Rows whose barcode matches no input entry are ignored.
         /// </summary>
         private void GetOutMesResType(MesResponseOut res1, List<BGearEntity> list, ref List<string> MesMessage, ref List<MesResType> mesResType)
@@ -1956,7 +1955,7 @@ namespace CyleRa.MES
             {
                 for (int i = 0; i < list.Count; i++)
                 {
-                    for (int j = 0; j < res1.total; j++)
+                    for (int j = 0; j < (res1.rows?.Count ?? 0); j++)
                     {
                         if (res1.rows[j].identification == list[i].BarCode)
                         {

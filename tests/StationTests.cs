@@ -88,6 +88,20 @@ namespace CyleRa.MES.Tests
         }
 
         [Fact]
+        public async Task BatchCheckInMatchesEveryCellWhenOnlySomeRowsComeBack()
+        {
+            using (var server = new CannedServer("{\"success\":true,\"total\":1,\"rows\":[{\"identification\":\"BIN0302\",\"success\":true}]}"))
+            {
+                var (res, messages, types, cellCode) = await _mes.ManyCellInStationAsync1(server.Url, Site, Line, Equip, Material, User, new List<string> { "BIN0301", "BIN0302" });
+
+                Assert.True(res);
+                Assert.Equal(new[] { MesResType.B, MesResType.D }, types);
+                Assert.Equal(new[] { "进站失败", "MES进站成功 " }, messages);
+                Assert.Equal(new[] { "", "BIN0302" }, cellCode);
+            }
+        }
+
+        [Fact]
         public async Task SingleCellIsCheckedOut()
         {
             await CheckIn("OUT0001");
@@ -162,6 +176,19 @@ namespace CyleRa.MES.Tests
             Assert.True(res);
             Assert.Equal(new[] { MesResType.D, MesResType.D }, types);
             Assert.Equal(new[] { "MES出站成功 ", "MES出站成功 " }, messages);
+        }
+
+        [Fact]
+        public async Task OutboundCheckOutOfOneCellSlowerThanOneSecondIsStillAccepted()
+        {
+            using (var server = new CannedServer("{\"success\":true,\"total\":1,\"rows\":[{\"identification\":\"OB0101\",\"success\":true}]}", 1100))
+            {
+                var (res, messages, types) = await _mes.OutboundInformationsAsync(server.Url, Site, Line, Equip, Material, User, new List<BGearEntity> { new BGearEntity { BarCode = "OB0101", Result = "OK" } });
+
+                Assert.True(res);
+                Assert.Equal(new[] { MesResType.D }, types);
+                Assert.Equal(new[] { "MES出站成功 " }, messages);
+            }
         }
 
         [Fact]

@@ -59,6 +59,8 @@ namespace CyleRa.MES.Tests
                 Assert.Equal("OK", tags["FV_F020_RES_" + code]);
             }
             Assert.Contains($"DD0001收到{tags.Count}个采集项", log);
+            // 采集项目表 is closed again, so a writer can open it.
+            System.IO.File.OpenWrite(System.IO.Path.Combine(Environment.CurrentDirectory, "采集项目表.csv")).Dispose();
         }
 
         [Fact]

@@ -43,6 +43,7 @@ namespace CyleRa.MES.Models
         /// </summary>
         public List<RowsItem> rows { get; set; }
         public bool success { get; set; }
+        public string message { get; set; }
         /// <summary>
         /// Comes from the response body, so it can differ from rows.Count; use rows.Count when
         /// iterating.
@@ -320,6 +321,7 @@ namespace CyleRa.MES.Models
     {
         public List<RowsItemOut> rows { get; set; }
         public bool success { get; set; }
+        public string message { get; set; }
         public int total { get; set; }
     }
     public class RowsItemOut
