@@ -402,26 +402,26 @@ namespace CyleRa.MES
             MesResType mesResType = MesResType.B;
             try
             {
-                var param4 = new JObject();
-                param4.Add("materialCode", MaterialCode);
+                var param = new JObject();
+                param.Add("materialCode", MaterialCode);
                 // The work order number is always sent as an empty string.
-                param4.Add("workOrderNum", "");
-                param4.Add("mesEquipNum", equipNum);
-                var param5 = new JArray();
-                param5.Add(BarCode);
-                param4.Add("materialLotCodeList", param5);
+                param.Add("workOrderNum", "");
+                param.Add("mesEquipNum", equipNum);
+                var materialLotCodeList = new JArray();
+                materialLotCodeList.Add(BarCode);
+                param.Add("materialLotCodeList", materialLotCodeList);
                 DateTime nowDate = DateTime.Now;
-                var Stopwatch = new Stopwatch();
-                Stopwatch.Start();
+                var sw = new Stopwatch();
+                sw.Start();
                 // The JObject is passed directly here, unlike the other calls, which pass a
                 // serialized string.
-                string result = await MESApiHelper.SendRequestStringAsync(url, System.Net.Http.HttpMethod.Post, param4);
-                Stopwatch.Stop();
+                string result = await MESApiHelper.SendRequestStringAsync(url, System.Net.Http.HttpMethod.Post, param);
+                sw.Stop();
                 if (string.IsNullOrEmpty(result))
                 {
                     mesMessage = "原材料接口失败，MES服务器或网络异常，请联系MES维护人员处理！";
                     var resData = result == "" ? "" : result;
-                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用原材料接口:{url},请求数据为:{param4.ToString()},\n{nowDate.AddMilliseconds(Stopwatch.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{Stopwatch.ElapsedMilliseconds}ms,返回结果:{resData}";
+                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用原材料接口:{url},请求数据为:{param.ToString()},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{resData}";
                     TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\原材料\" + nowDate.ToString("HH") + ".txt", resJson);
                     return (res, mesMessage, mesResType);
                 }
@@ -429,13 +429,13 @@ namespace CyleRa.MES
                 if (res1 == null || !res1.success)
                 {
                     var resData = res1 == null ? "" : JsonConvert.SerializeObject(res1);
-                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用原材料接口:{url},请求数据为:{param4.ToString()},\n{nowDate.AddMilliseconds(Stopwatch.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{Stopwatch.ElapsedMilliseconds}ms,返回结果:{resData}";
+                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用原材料接口:{url},请求数据为:{param.ToString()},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{resData}";
                     TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\原材料\" + nowDate.ToString("HH") + ".txt", resJson);
                 }
                 else
                 {
                     res = true;
-                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用原材料接口:{url},请求数据为:{param4.ToString()},\n{nowDate.AddMilliseconds(Stopwatch.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{Stopwatch.ElapsedMilliseconds}ms,返回结果:{JsonConvert.SerializeObject(result)}";
+                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用原材料接口:{url},请求数据为:{param.ToString()},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{JsonConvert.SerializeObject(result)}";
                     TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\原材料\" + nowDate.ToString("HH") + ".txt", resJson);
                 }
                 // Category mapping: success gives D, a failure reply gives B with the server
@@ -1634,13 +1634,13 @@ namespace CyleRa.MES
                 List<Collect_code_value_list> list = new List<Collect_code_value_list>();
                 for (int i = 0; i < collectData.Count; i++)
                 {
-                    Collect_code_value_list _Value_List = new Collect_code_value_list
+                    Collect_code_value_list codeValue = new Collect_code_value_list
                     {
                         target_code = 5,
                         target_value = collectData[i].ToString(),
                         target_value_tag = antiDustAirSpeedNum[i],
                     };
-                    list.Add(_Value_List);
+                    list.Add(codeValue);
                     Console.WriteLine($"{nowDate}: 添加采集数据 - 风速仪编号：{antiDustAirSpeedNum[i]}, 采集值：{collectData[i]}");
                 }
                 uploadDevice.collect_code_value_list = list;
