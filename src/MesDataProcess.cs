@@ -609,7 +609,7 @@ namespace CyleRa.MES
                 {
                     res = true;
                     // Matching is done by barcode, so the reply rows may come back in any order.
-                    GetInMesResType1(res1, listBar, ref mesMessage, ref mesResType, ref cellCode);
+                    GetInMesResType(res1, listBar, ref mesMessage, ref mesResType, ref cellCode);
                     resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用产品进站信息（组装）接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{result}";
                     TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\产品进站信息（组装）\" + nowDate.ToString("HH") + ".txt", resJson);
                 }
@@ -1786,7 +1786,7 @@ namespace CyleRa.MES
         /// barcodes sent, in any order. A matching row sets the cell code and maps
         /// category A, B or C. A null category gives B, and anything else gives UnKnow.
         /// </summary>
-        private void GetInMesResType1(MesResponseIn res1, List<string> listBar, ref List<string> MesMessage, ref List<MesResType> mesResType, ref List<string> cellCode)
+        private void GetInMesResType(MesResponseIn res1, List<string> listBar, ref List<string> MesMessage, ref List<MesResType> mesResType, ref List<string> cellCode)
         {
             if (res1 != null)
             {
