@@ -49,11 +49,10 @@ namespace CyleRa.MES
                 sw.Stop();
                 if (string.IsNullOrEmpty(result))
                 {
-                    var resData = result == "" ? "" : result;
                     // The second timestamp is the request start plus the measured duration, not a
                     // fresh clock read. Both lines stay consistent even if the wall clock changes
                     // during the call.
-                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用员工权限校验接口:{url},请求数据为:{logData},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{resData}";
+                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用员工权限校验接口:{url},请求数据为:{logData},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{result}";
                     // Logs are split into one folder per day and one file per hour. For example, a
                     // call at 14:05 on a given day writes to that day's folder under 14.txt.
                     TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\员工权限校验\" + nowDate.ToString("HH") + ".txt", resJson);
@@ -122,8 +121,7 @@ namespace CyleRa.MES
                 sw.Stop();
                 if (string.IsNullOrEmpty(result))
                 {
-                    var resData = result == "" ? "" : result;
-                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用员工权限校验接口:{url},请求数据为:{postData},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{resData}";
+                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用员工权限校验接口:{url},请求数据为:{postData},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{result}";
                     TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\员工权限校验\" + nowDate.ToString("HH") + ".txt", resJson);
                     return (res, message);
                 }
@@ -172,8 +170,7 @@ namespace CyleRa.MES
                 sw.Stop();
                 if (string.IsNullOrEmpty(result))
                 {
-                    var resData = result == "" ? "" : result;
-                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用设备参数设定值请求接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{resData}";
+                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用设备参数设定值请求接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{result}";
                     TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\设备参数设定值请求\" + nowDate.ToString("HH") + ".txt", resJson);
                     return (null, mesage);
                 }
@@ -231,8 +228,7 @@ namespace CyleRa.MES
                 sw.Start();
                 string result = await MESApiHelper.SendRequestStringAsync(url, System.Net.Http.HttpMethod.Post, postcontent);
                 sw.Stop();
-                var resData = result == "" ? "" : result;
-                resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用参数设定值变更接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{resData}";
+                resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用参数设定值变更接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{result}";
                 TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\参数设定值变更\" + nowDate.ToString("HH") + ".txt", resJson);
                 var res1 = ReturnMesMsg<MesResponse>(result);
                 if (res1 != null)
@@ -285,8 +281,7 @@ namespace CyleRa.MES
                 }
                 if (string.IsNullOrEmpty(result))
                 {
-                    var resData = result == "" ? "" : result;
-                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用产品进站信息（组装）接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{resData}";
+                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用产品进站信息（组装）接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{result}";
                     TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\产品进站信息（组装）\" + nowDate.ToString("HH") + ".txt", resJson);
                     return (res, mesage, mesResType);
                 }
@@ -359,8 +354,7 @@ namespace CyleRa.MES
                 }
                 if (string.IsNullOrEmpty(result))
                 {
-                    var resData = result == "" ? "" : result;
-                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用产品进站信息（组装）接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{resData}";
+                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用产品进站信息（组装）接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{result}";
                     TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\产品进站信息（组装）\" + nowDate.ToString("HH") + ".txt", resJson);
                     // This method returns the log text, not a short message, as its second value.
                     return (res, resJson, mesResType);
@@ -420,8 +414,7 @@ namespace CyleRa.MES
                 if (string.IsNullOrEmpty(result))
                 {
                     mesMessage = "原材料接口失败，MES服务器或网络异常，请联系MES维护人员处理！";
-                    var resData = result == "" ? "" : result;
-                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用原材料接口:{url},请求数据为:{param.ToString()},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{resData}";
+                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用原材料接口:{url},请求数据为:{param.ToString()},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{result}";
                     TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\原材料\" + nowDate.ToString("HH") + ".txt", resJson);
                     return (res, mesMessage, mesResType);
                 }
@@ -500,8 +493,7 @@ namespace CyleRa.MES
                 }
                 if (string.IsNullOrEmpty(result))
                 {
-                    var resData = result == "" ? "" : result;
-                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用产品进站信息（组装）接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{resData}";
+                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用产品进站信息（组装）接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{result}";
                     TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\产品进站信息（组装）\" + nowDate.ToString("HH") + ".txt", resJson);
                     return (res, mesMessage, mesResType);
                 }
@@ -599,8 +591,7 @@ namespace CyleRa.MES
                 }
                 if (string.IsNullOrEmpty(result))
                 {
-                    var resData = result == "" ? "" : result;
-                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用产品进站信息（组装）接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{resData}";
+                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用产品进站信息（组装）接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{result}";
                     TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\产品进站信息（组装）\" + nowDate.ToString("HH") + ".txt", resJson);
                     return (res, mesMessage, mesResType, cellCode);
                 }
@@ -684,8 +675,7 @@ namespace CyleRa.MES
                 }
                 if (string.IsNullOrEmpty(result))
                 {
-                    var resData = result == "" ? "" : result;
-                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用产品出站信息（组装）接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{resData}";
+                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用产品出站信息（组装）接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{result}";
                     TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\产品出站信息\" + nowDate.ToString("HH") + ".txt", resJson);
                     return (res, mesage, mesResType);
                 }
@@ -778,8 +768,7 @@ namespace CyleRa.MES
                 }
                 if (string.IsNullOrEmpty(result))
                 {
-                    var resData = result == "" ? "" : result;
-                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用产品出站信息（组装）接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{resData}";
+                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用产品出站信息（组装）接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{result}";
                     TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\产品出站信息\" + nowDate.ToString("HH") + ".txt", resJson);
                     return (res, mesage, mesResType);
                 }
@@ -872,8 +861,7 @@ namespace CyleRa.MES
                 }
                 if (string.IsNullOrEmpty(result))
                 {
-                    var resData = result == "" ? "" : result;
-                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用进出站一体信息（组装）接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{resData}";
+                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用进出站一体信息（组装）接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{result}";
                     TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\产品进出站一体信息（组装）\" + nowDate.ToString("HH") + ".txt", resJson);
                     return (res, mesage, mesResType);
                 }
@@ -952,8 +940,7 @@ namespace CyleRa.MES
                 }
                 if (string.IsNullOrEmpty(result))
                 {
-                    var resData = result == "" ? "" : result;
-                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用产品出站信息（组装）接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{resData}";
+                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用产品出站信息（组装）接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{result}";
                     TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\产品出站信息（组装）\" + nowDate.ToString("HH") + ".txt", resJson);
                     return (res, mesMessage, mesResType);
                 }
@@ -1078,8 +1065,7 @@ namespace CyleRa.MES
                 sw.Stop();
                 if (string.IsNullOrEmpty(result))
                 {
-                    var resData = result == "" ? "" : result;
-                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用产品结果加工参数接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{resData}";
+                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用产品结果加工参数接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{result}";
                     TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\产品结果加工参数\" + nowDate.ToString("HH") + ".txt", resJson);
                     return (res, resJson);
                 }
@@ -1374,8 +1360,7 @@ namespace CyleRa.MES
                 sw.Stop();
                 if (string.IsNullOrEmpty(result))
                 {
-                    var resData = result == "" ? "" : result;
-                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用产品结果加工参数接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{resData}";
+                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用产品结果加工参数接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{result}";
                     TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\产品结果加工参数\" + nowDate.ToString("HH") + ".txt", resJson);
                     return (res, resJson);
                 }
@@ -1433,8 +1418,7 @@ namespace CyleRa.MES
                 sw.Stop();
                 if (string.IsNullOrEmpty(result))
                 {
-                    var resData = result == "" ? "" : result;
-                    resJson = $"{sNowDate}:调用设备运行状态接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{resData}";
+                    resJson = $"{sNowDate}:调用设备运行状态接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{result}";
                     TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\设备运行状态\" + nowDate.ToString("HH") + ".txt", resJson);
                     return (res, resJson);
                 }
@@ -1515,8 +1499,7 @@ namespace CyleRa.MES
 
                     if (string.IsNullOrEmpty(result))
                     {
-                        var resData = result == "" ? "" : result;
-                        resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用设备报警信息接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{resData}";
+                        resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用设备报警信息接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{result}";
                         TxtHelper.WriteTxt($@"D:\APILog\Logs\MesLogs\{nowDate:yyyyMMdd}\报警信息\{nowDate:HH}.txt", resJson);
                         Console.WriteLine($"{nowDate}: 接口返回结果为空");
                         return (res, mesage);
@@ -1575,10 +1558,9 @@ namespace CyleRa.MES
                 Console.WriteLine($"{nowDate}: 接口调用完成，耗时：{sw.ElapsedMilliseconds}ms");
                 if (string.IsNullOrEmpty(result))
                 {
-                    var resData = result == "" ? "" : result;
                     // For this interface, the returned message is the full log entry, on success
                     // as well.
-                    mesage = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用设备能耗信息接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{resData}";
+                    mesage = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用设备能耗信息接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{result}";
                     TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\设备能耗信息\" + nowDate.ToString("HH") + ".txt", mesage);
                     Console.WriteLine($"{nowDate}: 接口返回结果为空");
                     return (res, mesage);
@@ -1653,8 +1635,7 @@ namespace CyleRa.MES
                 Console.WriteLine($"{nowDate}: 接口调用完成，耗时：{sw.ElapsedMilliseconds}ms");
                 if (string.IsNullOrEmpty(result))
                 {
-                    var resData = result == "" ? "" : result;
-                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用风速接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{resData}";
+                    resJson = $"{nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff")}:调用风速接口:{url},请求数据为:{postcontent},\n{nowDate.AddMilliseconds(sw.ElapsedMilliseconds).ToString("yyyy-MM-dd HH:mm:ss.fff")}:接口耗时:{sw.ElapsedMilliseconds}ms,返回结果:{result}";
                     TxtHelper.WriteTxt(@"D:\APILog\Logs\MesLogs\" + nowDate.ToString("yyyyMMdd") + @"\风速信息\" + nowDate.ToString("HH") + ".txt", resJson);
                     mesage = "接口返回结果为空";
                     Console.WriteLine($"{nowDate}: {mesage}");
