@@ -2038,7 +2038,7 @@ namespace CyleRa.MES
             // 10,000,000 ticks per second. For example, 1970-01-01 00:00:10 UTC gives
             // (621355968100000000 - 621355968000000000) / 10000000 = 10. The integer division
             // drops any fraction of a second.
-            return (dateTime.Ticks - 621355968000000000L) / 10000000L;//秒
+            return (dateTime.Ticks - 621355968000000000L) / TimeSpan.TicksPerSecond;//秒
         }
     }
 }
